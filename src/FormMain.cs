@@ -54,6 +54,10 @@ namespace KSP_Part_Lister
 			progressBar.BringToFront();
 		}
 
+		/// <summary>
+		/// Runs when the window is first shown: under Mono, loading that starts during Load can reach
+		/// the list while the window is still being mapped, and the list's rows are never drawn.
+		/// </summary>
 		private void FormMain_Load(object sender, EventArgs e)
 		{
 			//Use the application's directory if it holds Parts, else kspdir, else ask for a folder
@@ -155,8 +159,8 @@ namespace KSP_Part_Lister
 					           			if (property == "%partdir%")
 					           			{
 					           				// The last path segment, which is the part's folder
-					           				// name.
-					           				value = partDir.Split(@"\".ToCharArray())[partDir.Split(@"\".ToCharArray()).Count()-1];
+					           				// name; Mono's paths use '/' where Windows' use '\'.
+					           				value = partDir.Split(@"\/".ToCharArray())[partDir.Split(@"\/".ToCharArray()).Count()-1];
 					           			}
 					           			else
 					           			{
@@ -369,7 +373,7 @@ namespace KSP_Part_Lister
 			this.Name = "FormMain";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "KSP Part Lister";
-			this.Load += new System.EventHandler(this.FormMain_Load);
+			this.Shown += new System.EventHandler(this.FormMain_Load);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 		}
