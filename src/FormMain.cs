@@ -139,12 +139,12 @@ namespace KSP_Part_Lister
 			           			{
 									// Columns follow the order of the field items, and cells below
 									// use the same order, so each cell lines up with its heading.
-									Invoke( (MethodInvoker)delegate	{ listParts.Columns.Add(item.GetProperty("heading"), System.Convert.ToInt32(item.GetProperty("width"))); } );
+									try{Invoke( (MethodInvoker)delegate	{ listParts.Columns.Add(item.GetProperty("heading"), System.Convert.ToInt32(item.GetProperty("width"))); } );}catch {break;}
 			           			}
 			           		}
 			           		foreach (String partDir in partsDir)
 							{
-								Invoke( (MethodInvoker)delegate { try{progressBar.PerformStep();}catch {} } );
+								try{Invoke( (MethodInvoker)delegate { try{progressBar.PerformStep();}catch {} } );}catch {break;}
 			           			ListViewItem part = new ListViewItem();
 			           			// The first field fills the item text, which is the first column;
 			           			// later fields become subitems.
@@ -199,12 +199,13 @@ namespace KSP_Part_Lister
 
 		/// <summary>
 		/// Returns the trimmed text after the first '=' on the first line whose key matches, or
-		/// null. For example, "mass = 1.25" with key "mass" gives "1.25". Text after a second '='
-		/// is dropped.
+		/// null, also when the file is missing. For example, "mass = 1.25" with key "mass" gives
+		/// "1.25". Text after a second '=' is dropped.
 		/// </summary>
 		String GetInfo(String file, String key)
 		{
 			String val = null;
+			if (!File.Exists(file)) return val;
 			StreamReader stream = new StreamReader(file);
 			try
 			{
@@ -235,11 +236,12 @@ namespace KSP_Part_Lister
 			save.AddExtension = true;
 			save.ShowDialog(this);
 			// On cancel, FileName is empty, the StreamWriter constructor throws, and nothing is
-			// written.
+			// written or shown.
 			String fileName = save.FileName;
+			StreamWriter fileStream = null;
 			try
 			{
-				StreamWriter fileStream = new StreamWriter(fileName);
+				fileStream = new StreamWriter(fileName);
 				
 				String split = "\t";
 				// FilterIndex is 1-based: entries 3 and 4 are the comma options, all others use
@@ -248,7 +250,7 @@ namespace KSP_Part_Lister
 				String line = "";
 				for (Int32 i = 0; i < listParts.Columns.Count; i++)
 				{
-					line += listParts.Columns[i].Text;
+					line += this.ExportCell(listParts.Columns[i].Text, split);
 					if (i < listParts.Columns.Count-1) line += split;
 				}
 				fileStream.WriteLine(line);
@@ -258,7 +260,7 @@ namespace KSP_Part_Lister
 					line = "";
 					for (Int32 i = 0; i < part.SubItems.Count; i++)
 					{
-						line += part.SubItems[i].Text;
+						line += this.ExportCell(part.SubItems[i].Text, split);
 						if (i < part.SubItems.Count-1) line += split;
 					}
 					fileStream.WriteLine(line);
@@ -266,7 +268,21 @@ namespace KSP_Part_Lister
 				
 				fileStream.Close();
 			}
-			catch{}
+			catch (Exception ex)
+			{
+				if (fileStream != null) try{fileStream.Dispose();}catch {}
+				if (fileName != "") MessageBox.Show(this, ex.Message, "Export failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+		
+		/// <summary>
+		/// Puts a cell that holds the separator in double quotes, doubling the quotes inside, so
+		/// that it stays one column.
+		/// </summary>
+		String ExportCell(String text, String split)
+		{
+			if (text == null || !text.Contains(split)) return text;
+			return "\"" + text.Replace("\"", "\"\"") + "\"";
 		}
 		
 		void listParts_ColumnClick(object sender, ColumnClickEventArgs e)

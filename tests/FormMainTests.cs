@@ -50,7 +50,7 @@ namespace KSP_Part_Lister.Tests
 
 		/// <summary>
 		/// Writes settings.txt with a kspdir item for an install that holds the given part.cfg texts,
-		/// one part folder each, then shows the form and waits until the list is filled.
+		/// one part folder each (none for null), then shows the form and waits until the list is filled.
 		/// </summary>
 		private ListView ShowParts(params String[] parts)
 		{
@@ -59,7 +59,7 @@ namespace KSP_Part_Lister.Tests
 			{
 				String partDir = Path.Combine(install, "Parts", "part" + i);
 				Directory.CreateDirectory(partDir);
-				File.WriteAllText(Path.Combine(partDir, "part.cfg"), parts[i]);
+				if (parts[i] != null) File.WriteAllText(Path.Combine(partDir, "part.cfg"), parts[i]);
 			}
 			File.WriteAllText("settings.txt", "setting\n{\n\tname = kspdir\n\tdirectory = " + install + "\n}\n" + Fields);
 			this.form = new FormMain();
@@ -88,12 +88,12 @@ namespace KSP_Part_Lister.Tests
 		[Fact]
 		public void List_FillsOneRowPerPartFolderFromItsPartCfg()
 		{
-			ListView list = this.ShowParts("name = tank\ntitle = Fuel Tank\nmass = 0.5\n", "name = engine\nmass = 1.25\n");
+			ListView list = this.ShowParts("name = tank\ntitle = Fuel Tank\nmass = 0.5\n", "name = engine\nmass = 1.25\n", null);
 			Assert.Equal(new[] { "Folder", "Title", "Mass" }, list.Columns.Cast<ColumnHeader>().Select(column => column.Text));
 			Assert.Equal(new[] { 80, 120, 50 }, list.Columns.Cast<ColumnHeader>().Select(column => column.Width));
 			List<String> rows = Rows(list);
 			rows.Sort(StringComparer.Ordinal);
-			Assert.Equal(new[] { "part0|Fuel Tank|0.5", "part1|engine|1.25" }, rows);
+			Assert.Equal(new[] { "part0|Fuel Tank|0.5", "part1|engine|1.25", "part2||" }, rows);
 		}
 
 		[Fact]
@@ -113,7 +113,7 @@ namespace KSP_Part_Lister.Tests
 		/// </summary>
 		private String[] Export(Int32 type)
 		{
-			this.ShowParts("name = tank\nmass = 0.5\n", "name = engine\nmass = 1.25\n");
+			this.ShowParts("name = tank, small\nmass = 0.5\n", "name = engine\nmass = 1.25\n");
 			String fileName = Path.Combine(this.folder, "export.csv");
 			Timer timer = new Timer();
 			timer.Interval = 200;
@@ -151,13 +151,13 @@ namespace KSP_Part_Lister.Tests
 		[Fact]
 		public void Export_WritesHeadingsAndRowsWithTabs()
 		{
-			Assert.Equal(new[] { "Folder\tTitle\tMass", "part0\ttank\t0.5", "part1\tengine\t1.25" }, this.Export(0));
+			Assert.Equal(new[] { "Folder\tTitle\tMass", "part0\ttank, small\t0.5", "part1\tengine\t1.25" }, this.Export(0));
 		}
 
 		[Fact]
 		public void Export_WritesCommasForTheCommaType()
 		{
-			Assert.Equal(new[] { "Folder,Title,Mass", "part0,tank,0.5", "part1,engine,1.25" }, this.Export(2));
+			Assert.Equal(new[] { "Folder,Title,Mass", "part0,\"tank, small\",0.5", "part1,engine,1.25" }, this.Export(2));
 		}
 	}
 }
