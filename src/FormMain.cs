@@ -58,7 +58,7 @@ namespace KSP_Part_Lister
 		/// Runs when the window is first shown: under Mono, loading that starts during Load can reach
 		/// the list while the window is still being mapped, and the list's rows are never drawn.
 		/// </summary>
-		private void FormMain_Load(object sender, EventArgs e)
+		private void FormMain_Shown(object sender, EventArgs e)
 		{
 			//Use the application's directory if it holds Parts, else kspdir, else ask for a folder
 			kspDirectory = Directory.GetParent(Application.ExecutablePath).FullName;
@@ -389,7 +389,7 @@ namespace KSP_Part_Lister
 			this.Name = "FormMain";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "KSP Part Lister";
-			this.Shown += new System.EventHandler(this.FormMain_Load);
+			this.Shown += new System.EventHandler(this.FormMain_Shown);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 		}
